@@ -33,10 +33,6 @@ namespace OfflineInstaller.Shared
                     return 1;
 
                 InitializeComponents();
-                // This runs after the components are built. Until then VerboseLogging is false, so
-                // the verbose lines written during InitializeComponents are logged under that
-                // setting, not the configured one.
-                LoadConfiguration();
 
                 // Elevated mode only validates files and installs prerequisites. It skips the
                 // environment check and the package install, and it refuses to run without
@@ -150,6 +146,9 @@ namespace OfflineInstaller.Shared
             _msixInstaller = new MsixInstaller(_context, _logger);
 
             _logger.Log("Starting " + _configuration.ProductName + " offline installation. Log: " + _context.LogFile);
+            // Loaded before the first verbose line, so that every verbose line follows the configured
+            // setting.
+            LoadConfiguration();
             _logger.LogVerbose("Script directory: " + _context.ScriptDirectory);
             _logger.LogVerbose("Dependencies directory: " + _context.DependenciesDirectory);
         }
