@@ -8,6 +8,8 @@ namespace OfflineInstaller.Shared
     /// </summary>
     public class InstallerValidator
     {
+        internal static readonly string[] DependencyPatterns = { "*.appx", "*.msix" };
+
         private readonly InstallerContext _context;
         private readonly Logger _logger;
         private readonly SystemUtilities _systemUtilities;
@@ -36,7 +38,7 @@ namespace OfflineInstaller.Shared
                 return false;
             }
 
-            foreach (var package in FindPackages(_context.DependenciesDirectory, "*.appx", "*.msix"))
+            foreach (var package in FindPackages(_context.DependenciesDirectory, DependencyPatterns))
                 _logger.LogVerbose("Dependency package: " + Path.GetFileName(package));
             return true;
         }

@@ -54,7 +54,7 @@ namespace OfflineInstaller.Shared
 
         public bool InstallPrerequisitesInternal()
         {
-            foreach (var package in InstallerValidator.FindPackages(_context.DependenciesDirectory, "*.appx", "*.msix"))
+            foreach (var package in InstallerValidator.FindPackages(_context.DependenciesDirectory, InstallerValidator.DependencyPatterns))
             {
                 _logger.Log("Installing prerequisite " + Path.GetFileName(package) + ".");
                 if (_systemUtilities.RunPowerShell("Add-AppxProvisionedPackage -Online -PackagePath '" + package + "' -SkipLicense") != 0)
