@@ -2,11 +2,12 @@
 # Builds the installer, then runs it as a user would, each case in a fresh program folder.
 root=$(cd "$(dirname "$0")/.." && pwd)
 dotnet build "$root/src" -o "$root/out" -nologo -v q >/dev/null || exit 1
-export PATH="$root/stubs:$PATH"
 passed=0 failed=0
 base=$(mktemp -d)
 chmod 755 "$base"
 trap 'rm -rf "$base"' EXIT
+# A copy, so that the unprivileged cases reach it wherever the checkout lies.
+cp -r "$root/stubs" "$base" && export PATH="$base/stubs:$PATH"
 
 # A program folder with its config, two dependencies and the product's package.
 setup() {
